@@ -21,7 +21,7 @@ namespace MarkupCustom
                 _fileToOpen = e.Args[0];
             }
 
-            var mainWindow = new MainWindow();
+            var mainWindow = new TextEditorWindow();
             
             // _fileToOpen is only set when the first argument names an existing file; later
             // arguments are ignored.
