@@ -31,7 +31,8 @@ public partial class SettingsWindow : Window
         {
             NextcloudUrl = UrlTextBox.Text,
             Username = UsernameTextBox.Text,
-            Password = PasswordBox.Password
+            Password = PasswordBox.Password,
+            HasPromptedForFileAssociation = _settingsService.LoadSettings().HasPromptedForFileAssociation
         };
 
         _settingsService.SaveSettings(settings);

@@ -56,14 +56,16 @@ public class SettingsService
         {
             NextcloudUrl = protectedData.NextcloudUrl,
             Username = protectedData.Username,
-            Password = decryptedPassword
+            Password = decryptedPassword,
+            HasPromptedForFileAssociation = protectedData.HasPromptedForFileAssociation
         };
     }
 
     public void SaveSettings(Settings settings)
     {
-        // UTF-8 is used here and on load, so the round trip returns the same string.
-        byte[] passwordBytes = Encoding.UTF8.GetBytes(settings.Password);
+        // UTF-8 is used here and on load, so the round trip returns the same string; a fresh
+        // Settings has no password yet and saves an empty one.
+        byte[] passwordBytes = Encoding.UTF8.GetBytes(settings.Password ?? "");
         byte[] encryptedBytes = ProtectedData.Protect(
             passwordBytes,
             s_entropy,
@@ -75,7 +77,8 @@ public class SettingsService
         {
             NextcloudUrl = settings.NextcloudUrl,
             Username = settings.Username,
-            EncryptedPassword = encryptedBase64
+            EncryptedPassword = encryptedBase64,
+            HasPromptedForFileAssociation = settings.HasPromptedForFileAssociation
         };
 
         string json = JsonSerializer.Serialize(
