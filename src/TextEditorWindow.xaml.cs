@@ -41,4 +41,140 @@ public partial class TextEditorWindow : Window
         CurrentFilePath = path;
         currentCloudPath = cloudPath;
     }
+
+    private static NextcloudService CreateNextcloudService()
+    {
+        return new(userSettings.NextcloudUrl, userSettings.Username, userSettings.Password);
+    }
+
+    /// <summary>
+    /// Writes the editor's text to a file in a new temporary folder, named after the current file
+    /// so that an upload keeps that name.
+    /// </summary>
+    private string WriteTemporaryFile()
+    {
+        string name = string.IsNullOrEmpty(CurrentFilePath) ? "Untitled.md" : Path.GetFileName(CurrentFilePath);
+        string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+        File.WriteAllText(path, EditorTextBox.Text);
+        return path;
+    }
+
+    /// <summary>
+    /// A failing command shows its message and leaves the editor running.
+    /// </summary>
+    private static async Task RunCommandAsync(Func<Task> command)
+    {
+        try
+        {
+            await command();
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    private async void Open_Click(object sender, RoutedEventArgs e) => await RunCommandAsync(async () =>
+    {
+        var service = CreateNextcloudService();
+        var dialog = new FileOperationDialog(service, DialogAction.Open) { Owner = this };
+        if (dialog.ShowDialog() != true)
+            return;
+
+        if (dialog.LocalFilePath != null)
+        {
+            await ShowDocumentAsync(dialog.LocalFilePath, dialog.FileContentResult!, "");
+        }
+        else
+        {
+            string path = dialog.ResultPath!;
+            string content = dialog.FileContentResult ?? await service.DownloadFileAsStringAsync(path);
+            await ShowDocumentAsync(path, content, Path.GetDirectoryName(path)!);
+        }
+    });
+
+    private async void Save_Click(object sender, RoutedEventArgs e) => await RunCommandAsync(SaveAsync);
+
+    private async Task SaveAsync()
+    {
+        if (string.IsNullOrEmpty(CurrentFilePath))
+        {
+            await SaveAsAsync();
+        }
+        else if (!string.IsNullOrEmpty(currentCloudPath))
+        {
+            if (!await CreateNextcloudService().OverwriteRemoteFileAsync(WriteTemporaryFile(), CurrentFilePath))
+                throw new IOException("Upload failed.");
+        }
+        else
+        {
+            File.WriteAllText(CurrentFilePath, EditorTextBox.Text);
+        }
+    }
+
+    private async void SaveAs_Click(object sender, RoutedEventArgs e) => await RunCommandAsync(SaveAsAsync);
+
+    private async Task SaveAsAsync()
+    {
+        var service = CreateNextcloudService();
+        var dialog = new FileOperationDialog(service, DialogAction.Save) { Owner = this };
+        if (dialog.ShowDialog() != true)
+            return;
+
+        if (dialog.LocalFilePath != null)
+        {
+            File.WriteAllText(dialog.LocalFilePath, EditorTextBox.Text);
+            CurrentFilePath = dialog.LocalFilePath;
+            currentCloudPath = "";
+        }
+        else
+        {
+            // ResultPath is the folder; the file keeps the current name.
+            string folder = dialog.ResultPath!;
+            string file = WriteTemporaryFile();
+            if (!await service.UploadFileAsync(file, folder))
+                throw new IOException("Upload failed.");
+            CurrentFilePath = $"{folder.TrimEnd('/')}/{Path.GetFileName(file)}";
+            currentCloudPath = folder;
+        }
+    }
+
+    private void OpenFromNextcloud_Click(object sender, RoutedEventArgs e)
+    {
+        new NextcloudFolderDialog(DialogAction.Open, DialogSource.Cloud) { Owner = this }.ShowDialog();
+    }
+
+    private void UploadToNextcloud_Click(object sender, RoutedEventArgs e)
+    {
+        new NextcloudFolderDialog(DialogAction.Save, DialogSource.Local, CurrentFilePath) { Owner = this }.ShowDialog();
+    }
+
+    private async void SaveToNextcloud_Click(object sender, RoutedEventArgs e) => await RunCommandAsync(() =>
+    {
+        new NextcloudFolderDialog(DialogAction.Save, DialogSource.Cloud, WriteTemporaryFile()) { Owner = this }.ShowDialog();
+        return Task.CompletedTask;
+    });
+
+    private void Emoji_Click(object sender, RoutedEventArgs e)
+    {
+        var picker = new EmojiPickerWindow { Owner = this };
+        if (picker.ShowDialog() == true)
+        {
+            EditorTextBox.Selection.Text = picker.SelectedEmoji;
+            EditorTextBox.CaretPosition = EditorTextBox.Selection.End;
+            EditorTextBox.Focus();
+        }
+    }
+
+    private async void Settings_Click(object sender, RoutedEventArgs e) => await RunCommandAsync(() =>
+    {
+        if (new SettingsWindow { Owner = this }.ShowDialog() == true)
+            userSettings = new SettingsService("NoSuitNeededEditor").LoadSettings();
+        return Task.CompletedTask;
+    });
+
+    private void RemoveAssociation_Click(object sender, RoutedEventArgs e)
+    {
+        FileAssociationService.RemoveAssociation();
+    }
 }
