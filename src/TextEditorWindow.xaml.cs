@@ -1,5 +1,6 @@
 using MarkupCustom.Models;
 using MarkupCustom.Services;
+using Microsoft.Win32;
 using System.IO;
 using System.Windows;
 
@@ -17,9 +18,11 @@ public partial class TextEditorWindow : Window
     public string CurrentFilePath { get; set; } = "";
 
     /// <summary>
-    /// The remote folder of a file opened from Nextcloud; empty for a local file.
+    /// The remote folder of a file on Nextcloud ("" for its root); null for a local or new file.
     /// </summary>
-    public string currentCloudPath = "";
+    public string? currentCloudPath;
+
+    private const string MarkdownFilter = "Markdown files (*.md)|*.md|All files (*.*)|*.*";
 
     public TextEditorWindow()
     {
@@ -28,13 +31,13 @@ public partial class TextEditorWindow : Window
 
     public async void OpenFile(string path)
     {
-        await ShowDocumentAsync(path, File.ReadAllText(path), "");
+        await ShowDocumentAsync(path, File.ReadAllText(path), null);
     }
 
     /// <summary>
     /// Highlights by the file's extension, then shows the text and makes the file current.
     /// </summary>
-    private async Task ShowDocumentAsync(string path, string content, string cloudPath)
+    private async Task ShowDocumentAsync(string path, string content, string? cloudPath)
     {
         await SyntaxHighlightService.SetLanguage(EditorTextBox, Path.GetExtension(path));
         EditorTextBox.Text = content;
@@ -76,6 +79,15 @@ public partial class TextEditorWindow : Window
 
     private async void Open_Click(object sender, RoutedEventArgs e) => await RunCommandAsync(async () =>
     {
+        // FileOperationDialog needs a service, so before Nextcloud is set up only local files open.
+        if (string.IsNullOrEmpty(userSettings.NextcloudUrl))
+        {
+            var picker = new OpenFileDialog { Filter = MarkdownFilter, Title = "Open Markdown File" };
+            if (picker.ShowDialog(this) == true)
+                await ShowDocumentAsync(picker.FileName, await File.ReadAllTextAsync(picker.FileName), null);
+            return;
+        }
+
         var service = CreateNextcloudService();
         var dialog = new FileOperationDialog(service, DialogAction.Open) { Owner = this };
         if (dialog.ShowDialog() != true)
@@ -83,7 +95,7 @@ public partial class TextEditorWindow : Window
 
         if (dialog.LocalFilePath != null)
         {
-            await ShowDocumentAsync(dialog.LocalFilePath, dialog.FileContentResult!, "");
+            await ShowDocumentAsync(dialog.LocalFilePath, dialog.FileContentResult!, null);
         }
         else
         {
@@ -101,7 +113,7 @@ public partial class TextEditorWindow : Window
         {
             await SaveAsAsync();
         }
-        else if (!string.IsNullOrEmpty(currentCloudPath))
+        else if (currentCloudPath != null)
         {
             if (!await CreateNextcloudService().OverwriteRemoteFileAsync(WriteTemporaryFile(), CurrentFilePath))
                 throw new IOException("Upload failed.");
@@ -116,6 +128,14 @@ public partial class TextEditorWindow : Window
 
     private async Task SaveAsAsync()
     {
+        if (string.IsNullOrEmpty(userSettings.NextcloudUrl))
+        {
+            var picker = new SaveFileDialog { Filter = MarkdownFilter, Title = "Save Markdown File", DefaultExt = ".md" };
+            if (picker.ShowDialog(this) == true)
+                SaveLocalFile(picker.FileName);
+            return;
+        }
+
         var service = CreateNextcloudService();
         var dialog = new FileOperationDialog(service, DialogAction.Save) { Owner = this };
         if (dialog.ShowDialog() != true)
@@ -123,9 +143,7 @@ public partial class TextEditorWindow : Window
 
         if (dialog.LocalFilePath != null)
         {
-            File.WriteAllText(dialog.LocalFilePath, EditorTextBox.Text);
-            CurrentFilePath = dialog.LocalFilePath;
-            currentCloudPath = "";
+            SaveLocalFile(dialog.LocalFilePath);
         }
         else
         {
@@ -137,6 +155,13 @@ public partial class TextEditorWindow : Window
             CurrentFilePath = $"{folder.TrimEnd('/')}/{Path.GetFileName(file)}";
             currentCloudPath = folder;
         }
+    }
+
+    private void SaveLocalFile(string path)
+    {
+        File.WriteAllText(path, EditorTextBox.Text);
+        CurrentFilePath = path;
+        currentCloudPath = null;
     }
 
     private void OpenFromNextcloud_Click(object sender, RoutedEventArgs e)
