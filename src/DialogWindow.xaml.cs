@@ -123,9 +123,10 @@ public partial class NextcloudFolderDialog : Window, INotifyPropertyChanged
             // Check if selection is a file, else display message
             if (ItemsList.SelectedItem is NextcloudItem item && !item.IsDirectory)
             {
-                // When a download fails, it returns an empty string after showing an error, and
-                // the editor is still loaded with that empty text.
-                string content = await DownloadFileContentAsync(item.FullPath);
+                // When a download fails, it returns null after showing an error, and the editor
+                // and dialog stay as they were.
+                string? content = await DownloadFileContentAsync(item.FullPath);
+                if (content == null) return;
                 var window = Application.Current.MainWindow as TextEditorWindow;
                 window?.EditorTextBox.Focus();
 
@@ -162,7 +163,10 @@ public partial class NextcloudFolderDialog : Window, INotifyPropertyChanged
                     // and not yet checked.
                     string uploadPath = CurrentPathTextBox.Text;
                     bool result = await nextcloudService.UploadFileAsync(_saveFile, uploadPath);
-                    Close();
+                    if (result)
+                        Close();
+                    else
+                        MessageBox.Show("Upload failed. Check logs.");
                 }
                 catch (Exception ex)
                 {
@@ -210,10 +214,9 @@ public partial class NextcloudFolderDialog : Window, INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Errors are shown and turned into an empty string, so callers cannot tell a failure from an
-    /// empty file.
+    /// Errors are shown and turned into null, so callers can tell a failure from an empty file.
     /// </summary>
-    public async Task<string> DownloadFileContentAsync(string remoteFilePath)
+    public async Task<string?> DownloadFileContentAsync(string remoteFilePath)
     {
         try
         {
@@ -224,7 +227,7 @@ public partial class NextcloudFolderDialog : Window, INotifyPropertyChanged
         catch (Exception ex)
         {
             MessageBox.Show($"Error downloading file: {ex.Message}");
-            return string.Empty;
+            return null;
         }
     }
 

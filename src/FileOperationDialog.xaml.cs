@@ -579,7 +579,7 @@ namespace MarkupCustom
                 // OperationCanceledException.
                 await Task.Delay(300, token);
 
-                if (token.IsCancellationRequested) return;
+                token.ThrowIfCancellationRequested();
 
                 // Load content (with caching)
                 string? finalContent;
@@ -587,9 +587,9 @@ namespace MarkupCustom
                 {
                     finalContent = await _nextcloudService.DownloadFileAsStringAsync(item.FullPath);
                     // The download call takes no token, so cancellation is only noticed after it
-                    // returns; the result is discarded rather than shown on a tooltip the user has
-                    // moved away from.
-                    if (token.IsCancellationRequested) return;
+                    // returns; the result is discarded and the tooltip cleared, so hovering the
+                    // item again loads it anew.
+                    token.ThrowIfCancellationRequested();
 
                     // A null download is cached as a placeholder string, but the preview below
                     // still shows the null that was returned on this first hover.

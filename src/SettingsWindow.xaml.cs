@@ -18,7 +18,7 @@ public partial class SettingsWindow : Window
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         // Called on Loaded rather than in the constructor; a corrupt file or a failed decrypt
-        // throws here.
+        // loads as empty settings.
         var settings = _settingsService.LoadSettings();
         UrlTextBox.Text = settings.NextcloudUrl;
         UsernameTextBox.Text = settings.Username;

@@ -86,8 +86,8 @@ public static class FileAssociationService
     }
 
     /// <summary>
-    /// The class key goes first; the .md mapping is then deleted only when it still names APP_ID,
-    /// leaving another program's association intact.
+    /// The class key goes first; the .md mapping (the key's default value) is then deleted only
+    /// when it still names APP_ID, leaving another program's association intact.
     /// </summary>
     public static void RemoveAssociation()
     {
@@ -96,9 +96,13 @@ public static class FileAssociationService
             // Remove the APP_ID class
             Registry.CurrentUser.DeleteSubKeyTree($@"Software\Classes\{APP_ID}", false);
 
-            // Remove the .md extension mapping ONLY if it points to us
+            // Remove the .md extension mapping ONLY if it points to us; the key stays, as the shell
+            // keeps subkeys such as OpenWithProgids under it.
             if (IsAssociatedWithMarkdown())
-                Registry.CurrentUser.DeleteSubKey($@"Software\Classes\{FILE_EXTENSION}", false);
+            {
+                using RegistryKey? extKey = Registry.CurrentUser.OpenSubKey($@"Software\Classes\{FILE_EXTENSION}", true);
+                extKey?.DeleteValue("", false);
+            }
 
             // Same shell refresh as in AssociateWithMarkdown, so Explorer drops the old icon and
             // open action.

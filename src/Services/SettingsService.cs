@@ -36,29 +36,38 @@ public class SettingsService
         if (!File.Exists(_filePath))
             return new Settings();
 
-        string json = File.ReadAllText(_filePath);
-        var protectedData = JsonSerializer.Deserialize<ProtectedSettingsData>(json);
-
-        if (protectedData == null)
-            return new Settings();
-
-        byte[] encryptedBytes = Convert.FromBase64String(protectedData.EncryptedPassword);
-        // CurrentUser scope means only the same Windows account can decrypt; a copied file fails
-        // here with an exception.
-        byte[] decryptedBytes = ProtectedData.Unprotect(
-            encryptedBytes,
-            s_entropy,
-            DataProtectionScope.CurrentUser);
-
-        string decryptedPassword = Encoding.UTF8.GetString(decryptedBytes);
-
-        return new Settings
+        try
         {
-            NextcloudUrl = protectedData.NextcloudUrl,
-            Username = protectedData.Username,
-            Password = decryptedPassword,
-            HasPromptedForFileAssociation = protectedData.HasPromptedForFileAssociation
-        };
+            string json = File.ReadAllText(_filePath);
+            var protectedData = JsonSerializer.Deserialize<ProtectedSettingsData>(json);
+
+            if (protectedData == null)
+                return new Settings();
+
+            byte[] encryptedBytes = Convert.FromBase64String(protectedData.EncryptedPassword);
+            // CurrentUser scope means only the same Windows account can decrypt; a copied file fails
+            // here and loads as defaults.
+            byte[] decryptedBytes = ProtectedData.Unprotect(
+                encryptedBytes,
+                s_entropy,
+                DataProtectionScope.CurrentUser);
+
+            string decryptedPassword = Encoding.UTF8.GetString(decryptedBytes);
+
+            return new Settings
+            {
+                NextcloudUrl = protectedData.NextcloudUrl,
+                Username = protectedData.Username,
+                Password = decryptedPassword,
+                HasPromptedForFileAssociation = protectedData.HasPromptedForFileAssociation
+            };
+        }
+        catch (Exception ex) when (ex is JsonException or FormatException or ArgumentException or CryptographicException)
+        {
+            // A corrupt file, or one that another Windows account saved, loads as defaults, so the
+            // editor still starts and the Settings window can save new values over it.
+            return new Settings();
+        }
     }
 
     public void SaveSettings(Settings settings)
