@@ -708,7 +708,7 @@ namespace MarkupCustom
             _currentScrollViewer = null;
         }
 
-        private void ScrollTimer_Tick(object? sendr, EventArgs e)
+        private void ScrollTimer_Tick(object? sender, EventArgs e)
         {
             if (_currentScrollViewer == null) return;
 
