@@ -355,8 +355,7 @@ namespace MarkupCustom
                         // Path and content are set before DialogResult, because setting
                         // DialogResult closes the dialog and the caller reads these properties
                         // afterwards.
-                        var content = await File.ReadAllTextAsync(LocalFilePath);
-                        FileContentResult = content;
+                        FileContentResult = await File.ReadAllTextAsync(LocalFilePath);
                         DialogResult = true;
                         Close();
                     }
@@ -528,7 +527,7 @@ namespace MarkupCustom
             // The event source is whatever element is under the pointer inside a row, so the
             // visual tree is walked up to reach the containing ListViewItem.
             var itemContainer = FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
-            var item = (itemContainer as FrameworkElement)?.DataContext as NextcloudItem;
+            var item = itemContainer?.DataContext as NextcloudItem;
 
             if (item is not null)
             {

@@ -221,8 +221,7 @@ public partial class NextcloudFolderDialog : Window, INotifyPropertyChanged
         try
         {
             NextcloudService nextcloudService = new(TextEditorWindow.userSettings.NextcloudUrl, TextEditorWindow.userSettings.Username, TextEditorWindow.userSettings.Password);
-            string fileContent = await nextcloudService.DownloadFileAsStringAsync(remoteFilePath);
-            return fileContent;
+            return await nextcloudService.DownloadFileAsStringAsync(remoteFilePath);
         }
         catch (Exception ex)
         {
