@@ -1,3 +1,4 @@
+namespace MarkupCustom;
 /// <summary>
 /// Whether the cloud dialog opens a remote file or uploads one.
 /// </summary>

@@ -16,18 +16,6 @@ using System.IO;
 
 namespace MarkupCustom
 {
-    public enum DialogAction
-    {
-        Open,
-        Save
-    }
-
-    public enum DialogSource
-    {
-        Local,
-        Cloud
-    }
-
     public partial class FileOperationDialog : Window, IDisposable
     {
         private readonly NextcloudService _nextcloudService;
